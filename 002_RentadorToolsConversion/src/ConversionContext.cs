@@ -119,7 +119,7 @@ namespace Rentador.Tools.Conversion
 			units[NumberDimension.FontSize] = new NumberUnit[]
 				{
 					new NumberUnit(NumberDimension.FontSize,0,1.0, "pt"),
-					new NumberUnit(NumberDimension.FontSize,2,2.834645669291339, "mm"),
+					new NumberUnit(NumberDimension.FontSize,2,0.35277777777777775, "mm"),
 					new NumberUnit(NumberDimension.FontSize,1,0.08333333333333333, "p")
 				};
 

@@ -430,7 +430,7 @@ namespace Rentador.Types
             return
                 string.Format(
                     showCurrency ? defaultFormatWithCurrency : defaultFormat,
-                    amount * Convert.ToDecimal(Math.Pow(10, expOffset))
+                    amount * Convert.ToDecimal(Math.Pow(10, expOffset)), currency
                 ).Trim();
         }
 
