@@ -176,7 +176,7 @@ namespace Rentador.Document.Pdf
         private void NewPageInPageNode(ref PointF offset, bool useWaterMark)
         {
 
-            if (watermarkSettings.Layout != WaterMarkSettings.DrawingLayout.OVER)
+            if (watermarkSettings.Layout != WaterMarkLayout.Top)
             {
                 if (useWaterMark)
                     ApplyWaterMark();
@@ -184,7 +184,7 @@ namespace Rentador.Document.Pdf
 
             NewPage();
 
-            if (watermarkSettings.Layout == WaterMarkSettings.DrawingLayout.OVER)
+            if (watermarkSettings.Layout == WaterMarkLayout.Top)
             {
                 if (useWaterMark)
                     ApplyWaterMark();
@@ -472,7 +472,7 @@ namespace Rentador.Document.Pdf
             {
                 return null;
             }
-            if (colorName.StartsWith('#'))
+            if (colorName.StartsWith("#"))
             {
                 var converter = new System.Drawing.ColorConverter();
                 var color = (System.Drawing.Color)converter.ConvertFromString("0x" + colorName.Substring(1));
