@@ -209,6 +209,8 @@ namespace Rentador.Document.Pdf
             {
                 pdfDocument.NewPage();
             }
+            // Each page is kept even when nothing is drawn on it.
+            pdfWriter.PageEmpty = false;
             currentPageNumber++;
             currentPageNumberInternal++;
         }
