@@ -259,9 +259,10 @@ namespace Rentador.Document.Pdf
                 {
                     pdfDocument.Close();
                 }
-                catch (IOException)
+                catch (Exception)
                 {
-                    // A document left open by an error may have no page, and then nothing to write.
+                    // A document left open by an error may have no page or an unfinished one; the
+                    // error that left it open is the one to report.
                 }
             }
         }

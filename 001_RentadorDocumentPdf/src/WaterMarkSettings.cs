@@ -16,7 +16,7 @@ namespace Rentador.Document.Pdf
         public float fontSize;
         public bool Bold;
         public bool Italic;
-        public string fontColorName;
+        public string fontColorName = "Black";
         public int numHorizontal = 1;
         public int numVertical = 1;
         public int Alignment;

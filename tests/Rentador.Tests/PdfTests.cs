@@ -121,6 +121,20 @@ namespace Rentador.Tests
         }
 
         [Fact]
+        public void TableCellsDrawFramesBackgroundsAndBorderLines()
+        {
+            var pages = Pages(Render("<gd:page><gd:table><gd:tr height=\"10\" border-width=\"1\">" +
+                "<gd:td width=\"50\" border-width=\"1\" backrgound-color=\"Yellow\"><gd:text x=\"2\" y=\"6\">Cell</gd:text></gd:td>" +
+                "<gd:td width=\"50\"><gd:borderline border-width=\"2\" border-color=\"Blue\" on-bottom=\"YES\"/></gd:td></gd:tr></gd:table>" +
+                "<gd:inline-offset y=\"400\"/><gd:text>Next page</gd:text></gd:page>"));
+            Assert.Equal(2, pages.Length);
+            Assert.Contains("1 1 0 rg", pages[0]);
+            Assert.Contains("0 0 1 RG", pages[0]);
+            Assert.Equal(1, Count(pages[0], "Cell"));
+            Assert.Equal(1, Count(pages[1], "Next page"));
+        }
+
+        [Fact]
         public void SetTextAppliesToTheFollowingSiblingsOnly()
         {
             var page = Pages(Render("<gd:page><gd:block><gd:set-text font-name=\"Courier\" font-size=\"20\"/><gd:text>A</gd:text></gd:block><gd:text>B</gd:text></gd:page>"))[0];
