@@ -150,10 +150,10 @@ namespace Rentador.Tests
             {
                 bitmap.Save(Path.Combine(folder, "in.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
             }
-            string png = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "in.jpg")));
+            string jpeg = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "in.jpg")));
             byte[] pdf = Render(
                 "<gd:page><gd:import src=\"in.pdf\"/><gd:import x=\"0\" y=\"50\" width=\"10\" height=\"10\" src=\"in.jpg\"/>" +
-                "<gd:import x=\"0\" y=\"70\" width=\"10\" height=\"10\" innertextsrc=\"base64\">" + png + "</gd:import>" +
+                "<gd:import x=\"0\" y=\"70\" width=\"10\" height=\"10\" innertextsrc=\"base64\">" + jpeg + "</gd:import>" +
                 "<gd:checkbox x=\"0\" y=\"90\" checked=\"YES\"/>" +
                 "<gd:barcode x=\"0\" y=\"100\" height=\"10\">1234</gd:barcode><gd:barcode x=\"0\" y=\"120\" height=\"10\" code=\"128\">AB12</gd:barcode>" +
                 "<gd:offerbarcode x=\"100\" y=\"100\" width=\"50\" height=\"15\">123456789012345678</gd:offerbarcode></gd:page>");
