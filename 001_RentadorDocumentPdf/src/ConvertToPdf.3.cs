@@ -282,6 +282,7 @@ namespace Rentador.Document.Pdf
                     // TrimStart with an empty array removes leading whitespace, so the next page
                     // does not start with the separator space or line break.
                     text = nextLinesOrSentences.TrimStart(new char[] { });
+                    nextLinesOrSentences = string.Empty;
                     chunk = new Chunk(text, baseFont);
                     phrase.Add(chunk);
 
