@@ -176,7 +176,7 @@ namespace Rentador.Document.Pdf
         private void NewPageInPageNode(ref PointF offset, bool useWaterMark)
         {
 
-            if (watermarkSettings.Layout != WaterMarkLayout.Top)
+            if (watermarkSettings.Layout != WaterMarkLayout.Behind)
             {
                 if (useWaterMark)
                     ApplyWaterMark();
@@ -184,7 +184,7 @@ namespace Rentador.Document.Pdf
 
             NewPage();
 
-            if (watermarkSettings.Layout == WaterMarkLayout.Top)
+            if (watermarkSettings.Layout == WaterMarkLayout.Behind)
             {
                 if (useWaterMark)
                     ApplyWaterMark();

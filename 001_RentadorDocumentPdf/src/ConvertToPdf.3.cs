@@ -304,6 +304,7 @@ namespace Rentador.Document.Pdf
             ct.Leading = childTextSettings.LineSpacing;
             ct.AddElement(phrase);
             ct.Go();
+            offset.Y = ct.YLine;
         }
 
         private PointF GetPosition(XmlNode node)

@@ -122,7 +122,7 @@ namespace Rentador.Document.Pdf
                     if (firstPage)
                     {
                         NewPage();
-                        if (watermarkSettings.Layout == WaterMarkLayout.Top)
+                        if (watermarkSettings.Layout == WaterMarkLayout.Behind)
                         {
                             ApplyWaterMark();
                         }
@@ -131,7 +131,6 @@ namespace Rentador.Document.Pdf
                     else
                     {
                         NewPageInPageNode(ref offset);
-                        offset = pageSettings.GetOrigo();
                     }
                     _pdfPageEventHandler.PageType = GetAttributeValue(node, "type", string.Empty);
                     ProcessGd(node, null, textSettings, otherSettings, offset);
@@ -146,7 +145,7 @@ namespace Rentador.Document.Pdf
             {
                 CreatePDFDoc();
             }
-            if (watermarkSettings.Layout == WaterMarkLayout.Behind)
+            if (watermarkSettings.Layout == WaterMarkLayout.Top)
             {
                 ApplyWaterMark();
             }

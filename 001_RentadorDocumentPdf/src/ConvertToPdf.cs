@@ -62,7 +62,7 @@ namespace Rentador.Document.Pdf
             XsltSettings xsltSettings = new XsltSettings(true, true);
             var compiledTransform = new XslCompiledTransform(false);
             compiledTransform.Load(xslFileName, xsltSettings, new XmlUrlResolver());
-            XmlReader xmlReader = new XmlNodeReader(xmlDocument.FirstChild);
+            XmlReader xmlReader = new XmlNodeReader(xmlDocument.DocumentElement);
             using (MemoryStream stream = new MemoryStream())
             {
                 compiledTransform.Transform(xmlReader, xsltArgumentList, stream);
@@ -176,7 +176,7 @@ namespace Rentador.Document.Pdf
 
                 // The handler is given every table built so far. It is assigned on each call, so
                 // templates from earlier calls stay in place.
-                if (_headerPdfPTable != null || _footerPdfPTable != null || _footerPdfPTableDeclaration != null)
+                if (_headerPdfPTable != null || _footerPdfPTable != null || _footerPdfPTableDeclaration != null || _footerPdfPTableFirstPage != null)
                 {
                     if (_headerPdfPTable != null)
                     {

@@ -65,6 +65,15 @@ namespace Rentador.Tests
             return Regex.Matches(content, Regex.Escape("(" + text + ")Tj")).Count;
         }
 
+        /// <summary>
+        /// The baseline of the line that holds the text, from the bottom of the page.
+        /// </summary>
+        private static float Y(string content, string text)
+        {
+            var line = Regex.Match(content, @"1 0 0 1 [\d.]+ ([\d.]+) Tm[^()]*\([^()]*" + Regex.Escape(text));
+            return float.Parse(line.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         [Fact]
         public void RendersPagesOfTextAndNumbers()
         {
@@ -91,7 +100,7 @@ namespace Rentador.Tests
                 "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" xmlns:gd=\"urn:test\">" +
                 "<xsl:template match=\"/DATA\"><gd:document>" + SetPage + "<gd:page><gd:text x=\"0\" y=\"0\">Name: <xsl:value-of select=\"Name\"/></gd:text></gd:page></gd:document></xsl:template></xsl:stylesheet>");
             var data = new XmlDocument();
-            data.LoadXml("<DATA><Name>Kiss</Name></DATA>");
+            data.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><DATA><Name>Kiss</Name></DATA>");
             using (var converter = new ConvertToPdf(xslt, folder))
             {
                 Assert.Equal(1, Count(Pages(converter.CreatePdfFromXmlV2(data).ToArray())[0], "Name: Kiss"));
@@ -186,9 +195,10 @@ namespace Rentador.Tests
         public void HeaderTemplateIsDrawnOnEveryNewPage()
         {
             var pages = Pages(Render(
-                "<gd:page><gd:template id=\"header\" x=\"0\" y=\"0\" width=\"50\" height=\"10\"><gd:text x=\"0\" y=\"5\">Head</gd:text></gd:template></gd:page>" +
-                "<gd:page><gd:text>second</gd:text></gd:page>"));
+                "<gd:page><gd:template id=\"header\" x=\"0\" y=\"0\" width=\"50\" height=\"10\"><gd:text x=\"0\" y=\"5\">Head</gd:text></gd:template><gd:text x=\"0\" y=\"7\">first</gd:text></gd:page>" +
+                "<gd:page><gd:text x=\"0\" y=\"7\">second</gd:text></gd:page>"));
             Assert.All(pages, page => Assert.Matches(@"/Xf\d+ Do", page));
+            Assert.Equal(Y(pages[0], "first"), Y(pages[1], "second"));
         }
 
         private static string PageTemplate(string id, string text, string attributes = "")
@@ -220,19 +230,24 @@ namespace Rentador.Tests
             pages = Pages(Render(PageTemplate("footerpagetemplate", "FOOT") + "<gd:page type=\"cover\"/><gd:page type=\"declaration\"><gd:text>d</gd:text></gd:page>"));
             Assert.All(pages, p => Assert.Equal(0, Count(p, "FOOT")));
 
+            pages = Pages(Render(PageTemplate("footerpagetemplatefirstpage", "FIRSTFOOT") + "<gd:page/><gd:page/>"));
+            Assert.Equal(new[] { 1, 0 }, pages.Select(p => Count(p, "FIRSTFOOT")));
+
             pages = Pages(Render(PageTemplate("headerpagetemplate", "HEAD") + "<gd:page/>", SetPage.Replace("version=\"2\"", "version=\"1\"")));
             Assert.Equal(0, Count(pages[0], "HEAD"));
         }
 
         [Fact]
-        public void WatermarkIsDrawnOncePerPage()
+        public void WatermarkIsDrawnOncePerPageOverOrUnderTheContent()
         {
+            string page = "<gd:page><gd:table><gd:tr height=\"10\"><gd:td width=\"50\" backrgound-color=\"Yellow\"><gd:text>x</gd:text></gd:td></gd:tr></gd:table></gd:page>";
             foreach (string layout in new[] { "TOP", "BEHIND" })
             {
                 var pages = Pages(Render(
                     "<gd:watermark name=\"Helvetica\" size=\"30\" text-color=\"Gray\" horizontal-num=\"2\" vertical-num=\"2\" orientation=\"HORIZONTAL\" layout=\"" + layout + "\">DRAFT</gd:watermark>" +
-                    "<gd:page><gd:text>1</gd:text></gd:page><gd:page><gd:text>2</gd:text></gd:page><gd:page><gd:text>3</gd:text></gd:page>"));
+                    page + page + page));
                 Assert.Equal(new[] { 4, 4, 4 }, pages.Select(p => Count(p, "DRAFT")));
+                Assert.All(pages, p => Assert.Equal(layout == "TOP", p.IndexOf("(DRAFT)Tj") > p.IndexOf("1 1 0 rg")));
             }
         }
 
@@ -318,10 +333,19 @@ namespace Rentador.Tests
         }
 
         [Fact]
-        public void ColumnsFillInReadingOrderAcrossPages()
+        public void ComplexParagraphsRunInReadingOrderAcrossPagesAndEndAboveTheNextText()
         {
+            string words = string.Join(" ", Enumerable.Range(0, 400).Select(i => "w" + i));
+            var pages = Pages(Render("<gd:page><gd:complex-paragraph><gd:text>" + string.Join(" ", Enumerable.Range(0, 50).Select(i => "v" + i)) + "</gd:text></gd:complex-paragraph><gd:text y=\"5\">After1</gd:text>" +
+                "<gd:complex-paragraph font-size=\"20\" space-line=\"20\"><gd:text>" + words + "</gd:text></gd:complex-paragraph><gd:text y=\"5\">After2</gd:text></gd:page>"));
+            Assert.True(pages.Length >= 3);
+            Assert.True(Y(pages[0], "After1") < Y(pages[0], "v49"));
+            Assert.True(Y(pages.Last(), "After2") < Y(pages.Last(), "w399"));
+            var printed = Regex.Matches(string.Join("", pages), @"\((.*?)\)Tj").Cast<Match>().SelectMany(m => m.Groups[1].Value.Split(' ')).SkipWhile(w => w != "After1").Skip(1).ToList();
+            Assert.Equal(words.Split(' ').Concat(new[] { "After2" }), printed);
+
             string texts = string.Concat(Enumerable.Range(1, 40).Select(i => "<gd:text>[" + i + "] " + string.Concat(Enumerable.Repeat("lorem ipsum ", 20)) + "</gd:text>"));
-            var pages = Pages(Render("<gd:page><gd:complex-paragraph-withcolumns columns=\"3\">" + texts + "</gd:complex-paragraph-withcolumns><gd:text>End</gd:text></gd:page>"));
+            pages = Pages(Render("<gd:page><gd:complex-paragraph-withcolumns columns=\"3\">" + texts + "</gd:complex-paragraph-withcolumns><gd:text>End</gd:text></gd:page>"));
             Assert.Equal(2, pages.Length);
             string text = string.Join("\n", Regex.Matches(string.Join("", pages), @"\((.*?)\)Tj").Cast<Match>().Select(m => m.Groups[1].Value));
             var markers = Enumerable.Range(1, 40).Select(i => text.IndexOf("[" + i + "]")).ToList();
