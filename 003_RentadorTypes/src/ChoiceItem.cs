@@ -32,7 +32,7 @@ namespace Rentador.Types {
 
         /// <summary>
         /// Writes a Row element whose sequence is negated for the default item, so sequence 3
-        /// becomes -3. Only Value is HTML-encoded; Key is inserted as it stands.
+        /// becomes -3. Key and Value are HTML-encoded.
         /// </summary>
         public string ToXmlString(int sequenceNumber, bool isDefaultItem) {
 			return String.Format(
@@ -42,7 +42,7 @@ namespace Rentador.Types {
 					"<{5}>{6}</{5}>" +
 				"</{0}>",
 				nodeNameItem,
-				nodeNameKey, this.Key,
+				nodeNameKey, System.Web.HttpUtility.HtmlEncode(this.Key),
 				nodeNameValue, System.Web.HttpUtility.HtmlEncode(this.Value),
 				nodeNameSequence, ((isDefaultItem)? -1 : 1) * sequenceNumber
 			);

@@ -58,8 +58,8 @@ namespace Rentador.Types
         /// <param name="amount">Pénzösszeg.</param>
         public Money(decimal amount)
         {
-            // The format strings are copied into each instance, so the ToString overloads and
-            // ToLongString rely on a constructor having run.
+            // The format strings are copied into each instance; without a constructor, as in
+            // Empty, the ToString overloads and ToLongString fall back to MoneyResource.
             defaultCurrency = MoneyResource.DefaultCurrency;
             defaultFormat = MoneyResource.DefaultFormat;
             defaultFormatWithCurrency = MoneyResource.DefaultFormatWithCurrency;
@@ -160,8 +160,8 @@ namespace Rentador.Types
         /// </summary>
         public static bool operator <(Money left, Money right)
         {
-            // All operators go through CompareTo, so a currency mismatch throws rather than
-            // yielding false.
+            // The ordering operators go through CompareTo, so a currency mismatch throws rather
+            // than yielding false; == and != go through Equals.
             return left != null && right != null && left.CompareTo(right) < 0;
         }
 
@@ -195,7 +195,7 @@ namespace Rentador.Types
         public static bool operator ==(Money left, Money right)
         {
             if (left == null && right == null) return true;
-            return left != null && right != null && left.CompareTo(right) == 0;
+            return left != null && right != null && left.Equals(right);
         }
 
         /// <summary>
@@ -211,8 +211,8 @@ namespace Rentador.Types
         /// </summary>
         public bool Equals(Money other)
         {
-            // Throws for a different currency instead of returning false.
-            return CompareTo(other) == 0;
+            // A different currency gives false; no exchange is made.
+            return currency == other.currency && amount == other.amount;
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace Rentador.Types
         public override string ToString()
         {
             // Uses the instance's default format with no currency; ToLongString adds the currency.
-            return string.Format(defaultFormat, amount).Trim();
+            return string.Format(defaultFormat ?? MoneyResource.DefaultFormat, amount).Trim();
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace Rentador.Types
         /// </summary>
         public string ToLongString()
         {
-            return string.Format(defaultFormatWithCurrency, amount, currency).Trim();
+            return string.Format(defaultFormatWithCurrency ?? MoneyResource.DefaultFormatWithCurrency, amount, currency).Trim();
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace Rentador.Types
             // large offsets overflow.
             return
                 string.Format(
-                    showCurrency ? defaultFormatWithCurrency : defaultFormat,
+                    showCurrency ? defaultFormatWithCurrency ?? MoneyResource.DefaultFormatWithCurrency : defaultFormat ?? MoneyResource.DefaultFormat,
                     amount * Convert.ToDecimal(Math.Pow(10, expOffset)), currency
                 ).Trim();
         }

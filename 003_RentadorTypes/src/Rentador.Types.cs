@@ -888,8 +888,9 @@ namespace Rentador.Types
         /// </summary>
         public void Recalculate()
         {
-            // With no outputs or no inputs nothing runs: no events fire, and earlier calculated
-            // values stay.
+            // Values of an earlier run are dropped first, so no stale coordinates remain. With no
+            // outputs or no inputs nothing runs and no events fire.
+            this.calculatedValues.Clear();
             if ((this.outputPropertyNames.Count == 0) ||
                 (this.inputPropertyNames.Count == 0))
                 return;

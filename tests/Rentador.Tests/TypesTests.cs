@@ -40,6 +40,9 @@ namespace Rentador.Tests
             var error = Assert.Throws<CurrencyException>(() => new Money(1m, "EUR").CompareTo(new Money(1m)));
             Assert.Equal("Cannot compare amounts in different currencies: 1 EUR and 1 HUF.", error.Message);
             Assert.Throws<CurrencyException>(() => Money.Empty.CompareTo(new Money(1m)));
+            Assert.False(new Money(1m, "EUR").Equals(new Money(1m)));
+            Assert.True(new Money(1m, "EUR") != new Money(1m));
+            Assert.DoesNotContain(new Money(1m), new List<Money> { new Money(1m, "EUR") });
         }
 
         [Fact]
@@ -50,6 +53,8 @@ namespace Rentador.Tests
             Assert.Equal("1500 HUF", new Money(1500000m).ToString(-3, true));
             Assert.Equal("1500", new Money(1500000m).ToString(-3, false));
             Assert.Equal("12,3", new Money(12.345m).ToString("{0:0.0}"));
+            Assert.Equal("0", Money.Empty.ToString());
+            Assert.Equal("0", new Money().ToLongString());
         }
 
         [Fact]
@@ -166,6 +171,21 @@ namespace Rentador.Tests
                 copy.WriteXml(writer, "M");
             }
             Assert.Contains("<Sum><Value coords=\"00-00\" A=\"1\" B=\"10\" /><Value", text.ToString());
+
+            Func<string> writtenCells = () =>
+            {
+                text = new StringWriter();
+                using (var writer = XmlWriter.Create(text))
+                {
+                    matrix.WriteXml(writer, "M");
+                }
+                xml.LoadXml(text.ToString());
+                return string.Join(" ", xml.SelectNodes("/M/Sum/Value").Cast<XmlElement>().Select(c => c.GetAttribute("coords") + "=" + c.InnerText));
+            };
+            matrix.SetInputValues("B", "10");
+            Assert.Equal("00-00=11 01-00=12", writtenCells());
+            matrix.RemoveProperty("B", DataOrientation.Input);
+            Assert.Equal("00=11 01=12", writtenCells());
         }
 
         [Fact]
@@ -187,6 +207,7 @@ namespace Rentador.Tests
             Assert.Equal("x<y", list[0].Value);
             Assert.Equal(2, clone.Count);
             Assert.Null(clone.DefaultKey);
+            Assert.Equal("<Row><Kod>a&amp;b</Kod><Azonosito>B</Azonosito><Sorrend>1</Sorrend></Row>", new ChoiceItem("a&b", "B").ToXmlString(1, false));
         }
 
         [Fact]
