@@ -242,7 +242,7 @@ namespace Rentador.Document.Pdf
             directContent = template;
 
             ProcessGd(node, cell, textSettings, otherSettings, offset);
-            directContent = pdfWriter.DirectContent;
+            directContent = oldDirectContent;
 
             pageSettings = oldPageSettings;
             return template;
@@ -693,7 +693,7 @@ namespace Rentador.Document.Pdf
                 double xxx = Convert.ToDouble(number);
 
                 var noOfDecimals = 0;
-                var lastDecimalDelimiter = number.LastIndexOf(",");
+                var lastDecimalDelimiter = number.LastIndexOf(ConversionContext.Instance.DecimalSeparator);
                 if (-1 < lastDecimalDelimiter)
                 {
                     noOfDecimals = str.Length - lastDecimalDelimiter - 1;
@@ -781,6 +781,7 @@ namespace Rentador.Document.Pdf
                 if (bitmapImage != null)
                 {
                     image = iTextSharp.text.Image.GetInstance(bitmapImage, ImageFormat.Bmp);
+                    bitmapImage.Dispose();
                 }
                 else
                 {

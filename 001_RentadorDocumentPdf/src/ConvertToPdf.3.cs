@@ -460,7 +460,8 @@ namespace Rentador.Document.Pdf
             {
                 // 9999 percent acts as "no limit" for an unset dimension, so Math.Min picks the
                 // constraining one. Example: 50 mm width on a 100 unit wide image gives 50
-                // percent. With neither dimension set the image is scaled to 9999 percent.
+                // percent. With neither dimension set the image keeps its size outside a cell and
+                // is scaled to 9999 percent in one.
                 float h = 9999, w = 9999;
                 if (explicitWidth)
                 {
@@ -470,7 +471,7 @@ namespace Rentador.Document.Pdf
                 {
                     h = height / image.Height * 100;
                 }
-                image.ScalePercent(Math.Min(w, h));
+                image.ScalePercent(cell == null && !explicitWidth && !explicitHeight ? 100 : Math.Min(w, h));
             }
             if (cell == null)
             {

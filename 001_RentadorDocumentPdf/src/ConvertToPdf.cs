@@ -305,10 +305,10 @@ namespace Rentador.Document.Pdf
 
                 //Arra nagyon résbe kell odafigyelni, hogy a draw-olási metódus elõtt az összes header-t tartalmazó elemet
                 //egyben kell hozzáadni különben az iTextSharpnál egyenként adja hozzá
-                var tablespacingCell = new PdfPCell(table)
+                var tablespacingCell = new PdfPCell()
                 {
                     Colspan = table.NumberOfColumns,
-                    FixedHeight = tableBorderBottomWidth == null ? 1 : (float)tableBorderBottomWidth,
+                    FixedHeight = tableBorderTopWidth == null ? 1 : (float)tableBorderTopWidth,
                     BorderWidth = 0
                 };
 
@@ -334,7 +334,7 @@ namespace Rentador.Document.Pdf
             // This spacing row is the repeating footer. Its height equals the bottom border width,
             // or 1 if none is set, and it draws the bottom frame edge on each page in
             // onlytableborder mode.
-            var  footerCell = new PdfPCell(table)
+            var  footerCell = new PdfPCell()
             {
                 Colspan = table.NumberOfColumns,
                 FixedHeight = tableBorderBottomWidth == null ? 1 : (float)tableBorderBottomWidth,

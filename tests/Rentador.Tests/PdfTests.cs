@@ -90,6 +90,17 @@ namespace Rentador.Tests
             Assert.DoesNotContain("(0)Tj", pages[0]);
             Assert.Contains("(wrapped over)Tj", pages[0]);
             Assert.Equal(1, Count(pages[1], "Page 2"));
+
+            ConversionContext.Instance.DecimalSeparator = ".";
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(1, Count(Pages(Render("<gd:page><gd:number x=\"0\" y=\"0\">1234,5</gd:number></gd:page>"))[0], "1,234.5"));
+            }
+            finally
+            {
+                ConversionContext.Instance.DecimalSeparator = ",";
+            }
         }
 
         [Fact]
@@ -192,13 +203,19 @@ namespace Rentador.Tests
         }
 
         [Fact]
-        public void HeaderTemplateIsDrawnOnEveryNewPage()
+        public void HeaderTemplateIsDrawnOnEveryNewPageAndTemplatesNest()
         {
             var pages = Pages(Render(
                 "<gd:page><gd:template id=\"header\" x=\"0\" y=\"0\" width=\"50\" height=\"10\"><gd:text x=\"0\" y=\"5\">Head</gd:text></gd:template><gd:text x=\"0\" y=\"7\">first</gd:text></gd:page>" +
                 "<gd:page><gd:text x=\"0\" y=\"7\">second</gd:text></gd:page>"));
             Assert.All(pages, page => Assert.Matches(@"/Xf\d+ Do", page));
             Assert.Equal(Y(pages[0], "first"), Y(pages[1], "second"));
+
+            var nested = Pages(Render("<gd:page><gd:template id=\"outer\" x=\"0\" y=\"0\" width=\"50\" height=\"20\">" +
+                "<gd:template id=\"inner\" x=\"0\" y=\"0\" width=\"50\" height=\"10\"><gd:text x=\"0\" y=\"5\">in</gd:text></gd:template>" +
+                "<gd:text x=\"0\" y=\"15\">out</gd:text></gd:template></gd:page>"))[0];
+            Assert.Single(Regex.Matches(nested, @"/Xf\d+ Do").Cast<Match>());
+            Assert.Equal(0, Count(nested, "out"));
         }
 
         private static string PageTemplate(string id, string text, string attributes = "")
@@ -369,11 +386,12 @@ namespace Rentador.Tests
                 images["logo"] = Convert.ToBase64String(stream.ToArray());
             }
             byte[] pdf = Render("<gd:page><gd:import x=\"0\" y=\"0\" width=\"30\" height=\"10\" innertextsrc=\"base64svg\">" + svg + "</gd:import>" +
-                "<gd:import x=\"0\" y=\"20\" width=\"10\" height=\"10\" hashname=\"logo\"/>" +
+                "<gd:import x=\"0\" y=\"20\" width=\"10\" height=\"10\" hashname=\"logo\"/><gd:import x=\"0\" y=\"30\" hashname=\"logo\"/>" +
                 "<gd:import x=\"0\" y=\"40\" width=\"10\" height=\"10\" innertextsrc=\"resourcename\">placeholder.png</gd:import>" +
                 "<gd:chart x=\"0\" y=\"120\" width=\"80\" height=\"60\"><gd:value label=\"A\">1</gd:value></gd:chart></gd:page>",
                 prepare: c => c.ImagesBase64 = images);
-            Assert.Equal(4, Regex.Matches(Pages(pdf)[0], @"/img\d+ Do").Count);
+            Assert.Equal(5, Regex.Matches(Pages(pdf)[0], @"/img\d+ Do").Count);
+            Assert.Matches(@"\b2 0 0 2 [\d.]+ [\d.]+ cm\s*/img\d+ Do", Pages(pdf)[0]);
             Assert.Equal("Import resource not found: resourcename:missing.png",
                 Assert.Throws<Exception>(() => Render("<gd:page><gd:import innertextsrc=\"resourcename\">missing.png</gd:import></gd:page>")).Message);
         }
