@@ -48,8 +48,8 @@ namespace Rentador.Document.Pdf
                         ProcessGd(node, cell, textSettings, otherSettings, newOffset);
                         break;
                     case "gd:pdftable":
-                        var _newOffset = GetPosition(node, offset);
-                        ProcessPdfGdTable(node, cell, textSettings, otherSettings, _newOffset);
+                        var tableOffset = GetPosition(node, offset);
+                        ProcessPdfGdTable(node, cell, textSettings, otherSettings, tableOffset);
                         break;
                     case "gd:pdftablev2":
                         ProcessPdfGdTableV2(node, textSettings, otherSettings, ref offset);
@@ -343,17 +343,17 @@ namespace Rentador.Document.Pdf
 
             var elementHeight = NumberConversion.ConvertFromString(GetAttributeValue(rowNode, "height", "0"), NumberDimension.Scale, 0);
             var elementBorderWidth = NumberConversion.ConvertFromString(GetAttributeValue(rowNode, "border-width", "-1"), NumberDimension.Scale, 0);
-            var elmementBkgColor = GetAttributeValue(rowNode, "backrgound-color", string.Empty);
+            var elementBkgColor = GetAttributeValue(rowNode, "backrgound-color", string.Empty);
 
             if (pageSettings.OrigoOnTop)
             {
                 elementHeight *= -1;
             }
 
-            if (elementBorderWidth > -1 || !String.IsNullOrEmpty(elmementBkgColor))
+            if (elementBorderWidth > -1 || !String.IsNullOrEmpty(elementBkgColor))
             {
                 var rowWidth = GetTableWidth(rowNode);
-                this.ApplyTableFrame(elementBorderWidth, elmementBkgColor, offset, rowWidth, elementHeight);
+                this.ApplyTableFrame(elementBorderWidth, elementBkgColor, offset, rowWidth, elementHeight);
             }
 
             ProcessGd(rowNode, cell, textSettings, otherSettings, offset);
@@ -367,9 +367,9 @@ namespace Rentador.Document.Pdf
 
             var elementWidth = NumberConversion.ConvertFromString(GetAttributeValue(columnNode, "width", "0"), NumberDimension.Scale, 0);
             var elementBorderWidth = NumberConversion.ConvertFromString(GetAttributeValue(columnNode, "border-width", "-1"), NumberDimension.Scale, 0);
-            var elmementBkgColor = GetAttributeValue(columnNode, "backrgound-color", string.Empty);
+            var elementBkgColor = GetAttributeValue(columnNode, "backrgound-color", string.Empty);
 
-            if (elementBorderWidth > -1 || !String.IsNullOrEmpty(elmementBkgColor))
+            if (elementBorderWidth > -1 || !String.IsNullOrEmpty(elementBkgColor))
             {
                 var rowNode = columnNode;
                 while (rowNode.Name != "gd:tr")
@@ -383,7 +383,7 @@ namespace Rentador.Document.Pdf
                     rowHeight *= -1;
                 }
 
-                this.ApplyTableFrame(elementBorderWidth, elmementBkgColor, offset, elementWidth, rowHeight);
+                this.ApplyTableFrame(elementBorderWidth, elementBkgColor, offset, elementWidth, rowHeight);
             }
 
             ProcessGd(columnNode, cell, textSettings, otherSettings, offset);
@@ -524,14 +524,14 @@ namespace Rentador.Document.Pdf
             {
                 var position = GetPosition(node, offset);
 
-                var isCharSpace = false;
-                var elementWidthStr = GetAttributeValue(node, "width", "0", ref isCharSpace);
+                var widthUndefined = false;
+                var elementWidthStr = GetAttributeValue(node, "width", "0", ref widthUndefined);
                 var phrase = new Phrase(elementContent, font);
-                if (isCharSpace)
+                if (widthUndefined)
                 {
-                    var isFixedWidth = false;
-                    var elementFixedCharSpaceStr = GetAttributeValue(node, "fix-char-space", "0", ref isFixedWidth);
-                    if (isFixedWidth)
+                    var fixedCharSpaceUndefined = false;
+                    var elementFixedCharSpaceStr = GetAttributeValue(node, "fix-char-space", "0", ref fixedCharSpaceUndefined);
+                    if (fixedCharSpaceUndefined)
                     {
                         if (node.Name.Equals("gd:number", StringComparison.Ordinal)
                             && node.ParentNode.Name.Equals("gd:paragraph", StringComparison.Ordinal))
@@ -602,7 +602,7 @@ namespace Rentador.Document.Pdf
                                && node.ParentNode.Name.Equals("gd:paragraph", StringComparison.Ordinal)))
                         {
                             elementHeight = this.GetParagraphHeight(node, textSettings);
-                            column.Indent = textSettings.firsLineIndent;
+                            column.Indent = textSettings.firstLineIndent;
                         }
                         else
                         {
@@ -637,9 +637,9 @@ namespace Rentador.Document.Pdf
                     var newPhrase = new Phrase(elementContent, font);
 
                     cell.SetLeading(textSettings.LineSpacing, 0);
-                    if (textSettings.firsLineIndent != 0)
+                    if (textSettings.firstLineIndent != 0)
                     {
-                        cell.Indent = textSettings.firsLineIndent;
+                        cell.Indent = textSettings.firstLineIndent;
                         cell.FollowingIndent = cell.Indent + 6;
                     }
 
@@ -690,7 +690,7 @@ namespace Rentador.Document.Pdf
                 str.Replace(".", ConversionContext.Instance.DecimalSeparator).Replace(",", ConversionContext.Instance.DecimalSeparator);
                 var number = str.ToString();
 
-                double xxx = Convert.ToDouble(number);
+                double numberValue = Convert.ToDouble(number);
 
                 var noOfDecimals = 0;
                 var lastDecimalDelimiter = number.LastIndexOf(ConversionContext.Instance.DecimalSeparator);
@@ -699,7 +699,7 @@ namespace Rentador.Document.Pdf
                     noOfDecimals = str.Length - lastDecimalDelimiter - 1;
                 }
 
-                value = xxx.ToString(string.Format("N{0}", noOfDecimals.ToString()));
+                value = numberValue.ToString(string.Format("N{0}", noOfDecimals.ToString()));
             }
             catch (Exception)
             {
@@ -829,19 +829,19 @@ namespace Rentador.Document.Pdf
                             currentPageNumberInternal++;
                         }
                     }
-                    PdfReader pReader = null;
-                    if (!pdfReaders.TryGetValue(path, out pReader))
+                    PdfReader pdfReader = null;
+                    if (!pdfReaders.TryGetValue(path, out pdfReader))
                     {
-                        pReader = new PdfReader(path);
-                        pdfReaders.Add(path, pReader);
+                        pdfReader = new PdfReader(path);
+                        pdfReaders.Add(path, pdfReader);
                     }
                     var pageNumber = GetAttributeValue(node, "page_number", 1);
-                    var pdfPageContent = pdfWriter.GetImportedPage(pReader, pageNumber);
+                    var pdfPageContent = pdfWriter.GetImportedPage(pdfReader, pageNumber);
 
-                    var rootation = pReader.GetPageRotation(pageNumber);
-                    if (rootation == 90 || rootation == 270)
+                    var rotation = pdfReader.GetPageRotation(pageNumber);
+                    if (rotation == 90 || rotation == 270)
                     {
-                        directContent.AddTemplate(pdfPageContent, 0, -1f, 1f, 0, 0, pReader.GetPageSizeWithRotation(pageNumber).Height);
+                        directContent.AddTemplate(pdfPageContent, 0, -1f, 1f, 0, 0, pdfReader.GetPageSizeWithRotation(pageNumber).Height);
                     }
                     else
                     {

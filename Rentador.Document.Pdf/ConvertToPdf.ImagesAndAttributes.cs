@@ -43,16 +43,16 @@ namespace Rentador.Document.Pdf
         /// Only "STICKERNUMBER" changes the text; "NONE", missing and unknown values return the
         /// source unchanged.
         /// </summary>
-        private string ProcessCdv(XmlNode node, string Source)
+        private string ProcessCdv(XmlNode node, string source)
         {
-            string result = Source;
+            string result = source;
             string cdv = GetAttributeValue(node, "cdv", "NONE");
             switch (cdv)
             {
                 case "NONE":
                     break;
                 case "STICKERNUMBER":
-                    result = Cdv.StickerNumber(Source, randomForCdv);
+                    result = Cdv.StickerNumber(source, randomForCdv);
                     break;
                 default:
                     break;
@@ -64,9 +64,9 @@ namespace Rentador.Document.Pdf
         /// Removes every occurrence of each character listed in "ignored_chars"; an empty or
         /// missing attribute returns the text unchanged.
         /// </summary>
-        private string ProcessIgnoredChars(XmlNode node, string Source)
+        private string ProcessIgnoredChars(XmlNode node, string source)
         {
-            StringBuilder resultSb = new StringBuilder(Source);
+            StringBuilder resultSb = new StringBuilder(source);
             string ignoredChars = GetAttributeValue(node, "ignored_chars", string.Empty);
             for (int i = 0; i < ignoredChars.Length; i++)
             {
@@ -116,10 +116,10 @@ namespace Rentador.Document.Pdf
             baseFont.Size = 6;
             // The offsets in points (12, 40, 110, -17) place the three parts under the barcode;
             // the left part is 6 pt and raised 1.5 pt, the other two are 10 pt.
-            PointF offsettFont = new PointF(position.X - width / 2 + 12, position.Y - 17);
+            PointF fontOffset = new PointF(position.X - width / 2 + 12, position.Y - 17);
             Phrase phrase = new Phrase(left, baseFont);
 
-            ColumnText.ShowTextAligned(directContent, Element.ALIGN_LEFT, phrase, offsettFont.X, offsettFont.Y + 1.5f, textSettings.Rotation);
+            ColumnText.ShowTextAligned(directContent, Element.ALIGN_LEFT, phrase, fontOffset.X, fontOffset.Y + 1.5f, textSettings.Rotation);
 
 
 
@@ -127,9 +127,9 @@ namespace Rentador.Document.Pdf
 
             baseFont.Size = 10;
             phrase = new Phrase(center, baseFont);
-            ColumnText.ShowTextAligned(directContent, Element.ALIGN_LEFT, phrase, offsettFont.X + 40, offsettFont.Y, textSettings.Rotation);
+            ColumnText.ShowTextAligned(directContent, Element.ALIGN_LEFT, phrase, fontOffset.X + 40, fontOffset.Y, textSettings.Rotation);
             phrase = new Phrase(right, baseFont);
-            ColumnText.ShowTextAligned(directContent, Element.ALIGN_LEFT, phrase, offsettFont.X + 110, offsettFont.Y, textSettings.Rotation);
+            ColumnText.ShowTextAligned(directContent, Element.ALIGN_LEFT, phrase, fontOffset.X + 110, fontOffset.Y, textSettings.Rotation);
 
         }
 
@@ -218,7 +218,7 @@ namespace Rentador.Document.Pdf
                 // ColumnText alignment codes are the Element alignment values plus 6 here; the
                 // same offset is used for every ColumnText in this class.
                 ct.Alignment = childTextSettings.Alignment + 6;
-                ct.Indent = childTextSettings.firsLineIndent;
+                ct.Indent = childTextSettings.firstLineIndent;
                 ct.Leading = childTextSettings.LineSpacing;
                 ct.AddElement(phrase);
                 int over = 0;
@@ -234,7 +234,7 @@ namespace Rentador.Document.Pdf
                         ct = new ColumnText(virtContent);
                         ct.SetSimpleColumn(0, 0, width, height);
                         ct.Alignment = childTextSettings.Alignment + 6;
-                        ct.Indent = childTextSettings.firsLineIndent;
+                        ct.Indent = childTextSettings.firstLineIndent;
                         ct.Leading = childTextSettings.LineSpacing;
 
                         // The last chunk is dropped and re-added shorter on every pass; earlier
@@ -269,7 +269,7 @@ namespace Rentador.Document.Pdf
                     // value serves both coordinate systems.
                     ct.SetSimpleColumn(offset.X, offset.Y, offset.X + width, offset.Y + height * (pageSettings.OrigoOnTop ? (-1) : 1));
                     ct.Alignment = childTextSettings.Alignment + 6;
-                    ct.Indent = childTextSettings.firsLineIndent;
+                    ct.Indent = childTextSettings.firstLineIndent;
                     ct.Leading = childTextSettings.LineSpacing;
                     ct.AddElement(phrase);
                     ct.Go();
@@ -289,7 +289,7 @@ namespace Rentador.Document.Pdf
                     ct = new ColumnText(virtContent);
                     ct.SetSimpleColumn(0, 0, width, height);
                     ct.Alignment = childTextSettings.Alignment + 6;
-                    ct.Indent = childTextSettings.firsLineIndent;
+                    ct.Indent = childTextSettings.firstLineIndent;
                     ct.Leading = childTextSettings.LineSpacing;
                     ct.AddElement(phrase);
                     over = ct.Go(false);
@@ -300,7 +300,7 @@ namespace Rentador.Document.Pdf
             ct = new ColumnText(directContent);
             ct.SetSimpleColumn(offset.X, offset.Y, offset.X + width, offset.Y + height * (pageSettings.OrigoOnTop ? (-1) : 1));
             ct.Alignment = childTextSettings.Alignment + 6;
-            ct.Indent = childTextSettings.firsLineIndent;
+            ct.Indent = childTextSettings.firstLineIndent;
             ct.Leading = childTextSettings.LineSpacing;
             ct.AddElement(phrase);
             ct.Go();
@@ -410,12 +410,12 @@ namespace Rentador.Document.Pdf
                         string color = attr.InnerText;
                         if (!String.IsNullOrEmpty(color))
                         {
-                            BaseColor colr = GetColorFromName(color);
+                            BaseColor baseColor = GetColorFromName(color);
                             // Packs the color as 0xRRGGBB and passes it as both the lower and
                             // upper bound, so only that exact color becomes transparent.
-                            int colorValue = colr.R << 16;
-                            colorValue += colr.G << 8;
-                            colorValue += colr.B;
+                            int colorValue = baseColor.R << 16;
+                            colorValue += baseColor.G << 8;
+                            colorValue += baseColor.B;
                             image.Transparency = new int[] { colorValue, colorValue };
                         }
                         break;
@@ -435,9 +435,9 @@ namespace Rentador.Document.Pdf
                 }
                 if (parent != null)
                 {
-                    bool strangePoint = true;
-                    width = NumberConversion.ConvertFromString(GetAttributeValue(parent, "width", "0", ref strangePoint), NumberDimension.MM, 0) - 2;
-                    explicitWidth = !strangePoint;
+                    bool undefined = true;
+                    width = NumberConversion.ConvertFromString(GetAttributeValue(parent, "width", "0", ref undefined), NumberDimension.MM, 0) - 2;
+                    explicitWidth = !undefined;
 
                     //searching parent tr
                     while ((parent != null) && (parent.Name != "gd:tr"))
@@ -446,8 +446,8 @@ namespace Rentador.Document.Pdf
                     }
                     if (parent != null)
                     {
-                        height = NumberConversion.ConvertFromString(GetAttributeValue(parent, "height", "0", ref strangePoint), NumberDimension.MM, 0) - 2;
-                        explicitHeight = !strangePoint;
+                        height = NumberConversion.ConvertFromString(GetAttributeValue(parent, "height", "0", ref undefined), NumberDimension.MM, 0) - 2;
+                        explicitHeight = !undefined;
                     }
                 }
             }
@@ -625,7 +625,7 @@ namespace Rentador.Document.Pdf
                         textSettings.Italic = GetAttributeValue(attr, false);
                         break;
                     case "firstline-ident":
-                        textSettings.firsLineIndent = NumberConversion.ConvertFromString(attr.InnerText, NumberDimension.MM, 0);
+                        textSettings.firstLineIndent = NumberConversion.ConvertFromString(attr.InnerText, NumberDimension.MM, 0);
                         break;
                     case "color":
                         textSettings.fontColorName = attr.InnerText;
@@ -684,10 +684,10 @@ namespace Rentador.Document.Pdf
         private float GetSize(XmlNode node, string nameOfSize, string xPathOfChildren)
         {
             float sum = 0;
-            string widthXml = GetAttributeValue(node, nameOfSize, string.Empty);
+            string sizeXml = GetAttributeValue(node, nameOfSize, string.Empty);
             // Without an explicit size the sum of the children's sizes is used; children without
             // the attribute count as 0.
-            if (String.IsNullOrEmpty(widthXml))
+            if (String.IsNullOrEmpty(sizeXml))
             {
                 XmlNodeList tds = node.SelectNodes(xPathOfChildren, namespaceManager);
                 foreach (XmlNode td in tds)
@@ -697,7 +697,7 @@ namespace Rentador.Document.Pdf
             }
             else
             {
-                sum = NumberConversion.ConvertFromString(widthXml, NumberDimension.MM, 0);
+                sum = NumberConversion.ConvertFromString(sizeXml, NumberDimension.MM, 0);
             }
             return sum;
         }
@@ -759,7 +759,7 @@ namespace Rentador.Document.Pdf
                 }
                 ct.SetSimpleColumn(0, 0, width, height);
                 ct.Alignment = textSettings.Alignment + 6;
-                ct.Indent = textSettings.firsLineIndent;
+                ct.Indent = textSettings.firstLineIndent;
                 ct.Leading = textSettings.LineSpacing;
                 ct.AddText(phrase);
                 ct.Go(false);
@@ -883,12 +883,12 @@ namespace Rentador.Document.Pdf
             // The chart node is imported into its own document because the chart processor takes a
             // whole XmlDocument.
             doc.AppendChild(doc.ImportNode(node, true));
-            byte[] image = chart.ProcessChart(doc);
-            Image im = Image.GetInstance(image);
+            byte[] png = chart.ProcessChart(doc);
+            Image image = Image.GetInstance(png);
             // Starts a new page first when the chart image would not fit below the offset.
-            SetNewPageIfNeed(ref offset, im.Height);
+            SetNewPageIfNeed(ref offset, image.Height);
 
-            AddImage(node, cell, offset, im);
+            AddImage(node, cell, offset, image);
         }
 
         /// <summary>

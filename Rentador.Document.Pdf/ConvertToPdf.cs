@@ -52,7 +52,7 @@ namespace Rentador.Document.Pdf
 
         public MemoryStream CreatePdfFromXmlV2(XmlDocument xmlDocument, out string strError)
         {
-            var vXmlDocument = new XmlDocument();
+            var documentDescription = new XmlDocument();
             var xsltArgumentList = new XsltArgumentList();
             // The XSLT reaches helper functions through the urn:gjo-func namespace. They are given
             // the DATA node of the input.
@@ -67,7 +67,7 @@ namespace Rentador.Document.Pdf
             {
                 compiledTransform.Transform(xmlReader, xsltArgumentList, stream);
                 stream.Seek(0, SeekOrigin.Begin);
-                vXmlDocument.Load(stream);
+                documentDescription.Load(stream);
             }
 
             // strError is set only after the transform succeeds. Exceptions from the XSLT step
@@ -77,7 +77,7 @@ namespace Rentador.Document.Pdf
 
             try
             {
-                return CreatePdfFromXml(vXmlDocument);
+                return CreatePdfFromXml(documentDescription);
             }
             catch (Exception ex)
             {
@@ -193,7 +193,7 @@ namespace Rentador.Document.Pdf
                     }
                     if (_footerPdfPTableFirstPage != null)
                     {
-                        _pdfPageEventHandler.FooterFisrtPagePdfPTable = _footerPdfPTableFirstPage;
+                        _pdfPageEventHandler.FooterFirstPagePdfPTable = _footerPdfPTableFirstPage;
                     }
                 }
             }
@@ -359,7 +359,7 @@ namespace Rentador.Document.Pdf
             {
                 var countCells = cells.Count;
 
-                var i2 = 0;
+                var cellIndex = 0;
                 var currentCellColspan = 0;
                 PdfPCell nextCell = null;
                 foreach (XmlNode cell in cells)
@@ -367,9 +367,9 @@ namespace Rentador.Document.Pdf
                     // Cells are looked ahead by one. The cell built as next is reused on the
                     // following pass, so SetPdfPCellProperties runs once per cell node.
                     var dataCell = nextCell ?? SetPdfPCellProperties(textSettings, otherSettings, offset, table, cell, defaultCellNode, onlyTableBorder, onlyRowBorder);
-                    if (i2 < countCells - 1)
+                    if (cellIndex < countCells - 1)
                     {
-                        nextCell = SetPdfPCellProperties(textSettings, otherSettings, offset, table, cells[i2 + 1], defaultCellNode, onlyTableBorder, onlyRowBorder);
+                        nextCell = SetPdfPCellProperties(textSettings, otherSettings, offset, table, cells[cellIndex + 1], defaultCellNode, onlyTableBorder, onlyRowBorder);
 
                         // currentCellColspan is how much of the current row is already filled. A
                         // cell that fills the row exactly starts a new row.
@@ -404,7 +404,7 @@ namespace Rentador.Document.Pdf
                             }
                         }
                     }
-                    i2++;
+                    cellIndex++;
 
                     table.AddCell(dataCell);
                 }
@@ -422,7 +422,7 @@ namespace Rentador.Document.Pdf
             if (!createOnly)
             {
                 //Vizsgáljuk, hogy több oldalon jelenítjük-e meg
-                float secondpageWidth = 0;
+                float nextPageHeight = 0;
                 PointF newpageOffset = offset;
 
                 float pageHeight;
@@ -456,7 +456,7 @@ namespace Rentador.Document.Pdf
                     // Each pass lays out a column from the bottom margin upward. It uses the
                     // remaining height on the first page and the height measured after the page
                     // break on later pages.
-                    ct.SetSimpleColumn(offset.X, pageSettings.Bottom, offset.X + widths.Sum(), pageSettings.Bottom + (hasBeenNewpage ? secondpageWidth : pageHeight));
+                    ct.SetSimpleColumn(offset.X, pageSettings.Bottom, offset.X + widths.Sum(), pageSettings.Bottom + (hasBeenNewpage ? nextPageHeight : pageHeight));
 
                     go = ct.Go();
                     if (ColumnText.HasMoreText(go))
@@ -465,15 +465,15 @@ namespace Rentador.Document.Pdf
 
                         // The height of continuation pages is measured once, from the offset after
                         // the first break, and reused for every further page.
-                        if (secondpageWidth == 0)
+                        if (nextPageHeight == 0)
                         {
                             if (pageSettings.OrigoOnTop)
                             {
-                                secondpageWidth = (newpageOffset.Y - pageSettings.Bottom);
+                                nextPageHeight = (newpageOffset.Y - pageSettings.Bottom);
                             }
                             else
                             {
-                                secondpageWidth = (pageSettings.Top - newpageOffset.Y);
+                                nextPageHeight = (pageSettings.Top - newpageOffset.Y);
                             }
                         }
 
@@ -495,9 +495,9 @@ namespace Rentador.Document.Pdf
         {
             // Only rows that hold at least one cell are framed. These are taken as the first rows
             // of the table.
-            var maxRVindex = table.Rows.Count(r => r.GetCells().Any(c => c != null));
+            var filledRowCount = table.Rows.Count(r => r.GetCells().Any(c => c != null));
 
-            for (int i = 0; i < maxRVindex; i++)
+            for (int i = 0; i < filledRowCount; i++)
             {
                 var row = table.Rows[i].GetCells();
                 // Within a row, only the first and last present cells get the left and right

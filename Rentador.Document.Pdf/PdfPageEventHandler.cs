@@ -18,7 +18,7 @@ namespace Rentador.Document.Pdf
         public PdfPTable HeaderPdfPTable;
         public PdfPTable FooterPdfPTable;
         public PdfPTable FooterDeclarationPdfPTable;
-        public PdfPTable FooterFisrtPagePdfPTable;
+        public PdfPTable FooterFirstPagePdfPTable;
         public string PageType;
 
         public override void OnEndPage(PdfWriter writer, iTextSharp.text.Document document)
@@ -33,9 +33,9 @@ namespace Rentador.Document.Pdf
             }
 
             PdfPTable footer;
-            if (writer.PageNumber == 1 && FooterFisrtPagePdfPTable != null)
+            if (writer.PageNumber == 1 && FooterFirstPagePdfPTable != null)
             {
-                footer = FooterFisrtPagePdfPTable;
+                footer = FooterFirstPagePdfPTable;
             }
             else if (declaration && FooterDeclarationPdfPTable != null)
             {

@@ -13,7 +13,7 @@ namespace Rentador.Document.Pdf
         public float CharacterSpacing;
         public float WordSpacing;
         public float LineSpacing;
-        public float firsLineIndent;
+        public float firstLineIndent;
         public float Rotation;
         public bool Bold;
         public bool Italic;
