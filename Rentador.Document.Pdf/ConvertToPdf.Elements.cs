@@ -282,59 +282,45 @@ namespace Rentador.Document.Pdf
                 columnsWidths[index++] = NumberConversion.ConvertFromString(GetAttributeValue(colNode, "width", "0"), NumberDimension.Scale, 0);
             }
             var table = new PdfPTable(columnCount);
+            table.SetWidths(columnsWidths);
+
+            foreach (XmlNode childNode in parentNode.ChildNodes)
             {
-                table.SetWidths(columnsWidths);
-
+                switch (childNode.Name)
                 {
+                    case "gd:columns":
+                        break;
+                    case "gd:cell":
+                        PdfPCell cell = new PdfPCell();
 
-                    foreach (XmlNode childNode in parentNode.ChildNodes)
-                    {
-                        switch (childNode.Name)
+                        foreach (XmlAttribute attribute in childNode.Attributes)
                         {
-                            case "gd:columns":
-                                break;
-                            case "gd:cell":
-
-                                {
-                                    {
-
-
-
-                                        PdfPCell cell = new PdfPCell();
-
-                                        foreach (XmlAttribute attribute in childNode.Attributes)
-                                        {
-                                            switch (attribute.Name)
-                                            {
-                                                case "rowspan":
-                                                    cell.Rowspan = Convert.ToInt32(attribute.InnerText);
-                                                    break;
-                                                case "colspan":
-                                                    cell.Colspan = Convert.ToInt32(attribute.InnerText);
-                                                    break;
-                                                case "border-width":
-                                                    cell.BorderWidth = NumberConversion.ConvertFromString(attribute.InnerText, NumberDimension.Scale, 0f);
-                                                    break;
-                                            }
-                                        }
-
-                                        ProcessGd(childNode, cell, textSettings, otherSettings, PointF.Empty);
-                                        table.AddCell(cell);
-                                        break;
-                                    }
-                                }
-                            default:
-
-                                if (!ProcessCommon(childNode, ref textSettings, ref otherSettings))
-                                {
-                                    throw new Exception(string.Format(Resources.UnknownItemInProcessGdTable, childNode.Name, parentNode.Name));
-                                }
-                                break;
+                            switch (attribute.Name)
+                            {
+                                case "rowspan":
+                                    cell.Rowspan = Convert.ToInt32(attribute.InnerText);
+                                    break;
+                                case "colspan":
+                                    cell.Colspan = Convert.ToInt32(attribute.InnerText);
+                                    break;
+                                case "border-width":
+                                    cell.BorderWidth = NumberConversion.ConvertFromString(attribute.InnerText, NumberDimension.Scale, 0f);
+                                    break;
+                            }
                         }
-                    }                    
-                    this.AddElement(parentCell, table);
+
+                        ProcessGd(childNode, cell, textSettings, otherSettings, PointF.Empty);
+                        table.AddCell(cell);
+                        break;
+                    default:
+                        if (!ProcessCommon(childNode, ref textSettings, ref otherSettings))
+                        {
+                            throw new Exception(string.Format(Resources.UnknownItemInProcessGdTable, childNode.Name, parentNode.Name));
+                        }
+                        break;
                 }
             }
+            this.AddElement(parentCell, table);
         }
 
         private void ProcessTableRow(XmlNode rowNode, PdfPCell cell, TextSettings textSettings, OtherSettings otherSettings, ref PointF offset)

@@ -215,14 +215,13 @@ namespace Rentador.Document.Pdf
 
                 ct = new ColumnText(virtContent);
                 ct.SetSimpleColumn(0, 0, width, height);
-                // ColumnText alignment codes are the Element alignment values plus 6 here; the
-                // same offset is used for every ColumnText in this class.
-                ct.Alignment = childTextSettings.Alignment + 6;
+                // The alignment is offset by PdfPCell.ALIGN_BOTTOM, as in ProcessText; the same
+                // offset is used for every ColumnText in this class.
+                ct.Alignment = childTextSettings.Alignment + PdfPCell.ALIGN_BOTTOM;
                 ct.Indent = childTextSettings.firstLineIndent;
                 ct.Leading = childTextSettings.LineSpacing;
                 ct.AddElement(phrase);
-                int over = 0;
-                over = ct.Go(false);
+                int over = ct.Go(false);
 
                 // Outer loop handles one page per pass: trim the phrase until it fits, draw it,
                 // open a new page and retry with the trimmed-off remainder until the child's text
@@ -233,7 +232,7 @@ namespace Rentador.Document.Pdf
                     {
                         ct = new ColumnText(virtContent);
                         ct.SetSimpleColumn(0, 0, width, height);
-                        ct.Alignment = childTextSettings.Alignment + 6;
+                        ct.Alignment = childTextSettings.Alignment + PdfPCell.ALIGN_BOTTOM;
                         ct.Indent = childTextSettings.firstLineIndent;
                         ct.Leading = childTextSettings.LineSpacing;
 
@@ -268,7 +267,7 @@ namespace Rentador.Document.Pdf
                     // (negative height) when the origin is on top, upward otherwise, so one height
                     // value serves both coordinate systems.
                     ct.SetSimpleColumn(offset.X, offset.Y, offset.X + width, offset.Y + height * (pageSettings.OrigoOnTop ? (-1) : 1));
-                    ct.Alignment = childTextSettings.Alignment + 6;
+                    ct.Alignment = childTextSettings.Alignment + PdfPCell.ALIGN_BOTTOM;
                     ct.Indent = childTextSettings.firstLineIndent;
                     ct.Leading = childTextSettings.LineSpacing;
                     ct.AddElement(phrase);
@@ -288,7 +287,7 @@ namespace Rentador.Document.Pdf
 
                     ct = new ColumnText(virtContent);
                     ct.SetSimpleColumn(0, 0, width, height);
-                    ct.Alignment = childTextSettings.Alignment + 6;
+                    ct.Alignment = childTextSettings.Alignment + PdfPCell.ALIGN_BOTTOM;
                     ct.Indent = childTextSettings.firstLineIndent;
                     ct.Leading = childTextSettings.LineSpacing;
                     ct.AddElement(phrase);
@@ -299,7 +298,7 @@ namespace Rentador.Document.Pdf
             // no page break happened, otherwise the tail started on the last new page.
             ct = new ColumnText(directContent);
             ct.SetSimpleColumn(offset.X, offset.Y, offset.X + width, offset.Y + height * (pageSettings.OrigoOnTop ? (-1) : 1));
-            ct.Alignment = childTextSettings.Alignment + 6;
+            ct.Alignment = childTextSettings.Alignment + PdfPCell.ALIGN_BOTTOM;
             ct.Indent = childTextSettings.firstLineIndent;
             ct.Leading = childTextSettings.LineSpacing;
             ct.AddElement(phrase);
@@ -674,11 +673,10 @@ namespace Rentador.Document.Pdf
             {
                 fontAttrs += Font.ITALIC;
             }
-            Font result = new Font(textSettings.BaseFont, textSettings.Size, fontAttrs)
+            return new Font(textSettings.BaseFont, textSettings.Size, fontAttrs)
             {
                 Color = GetColorFromName(textSettings.fontColorName)
             };
-            return result;
         }
 
         private float GetSize(XmlNode node, string nameOfSize, string xPathOfChildren)
@@ -751,19 +749,17 @@ namespace Rentador.Document.Pdf
             // line.
             if (width == 0 && node.Name.Equals("gd:number", StringComparison.Ordinal))
                 width = 1000;
+            if (GetAttributeValue(node, "compress", false))
             {
-                if (GetAttributeValue(node, "compress", false))
-                {
-                    // With "compress" the font size is reduced to fit the width before measuring.
-                    phrase.Font.Size = GetFontSizeForCompressedText(node, textSettings, width);
-                }
-                ct.SetSimpleColumn(0, 0, width, height);
-                ct.Alignment = textSettings.Alignment + 6;
-                ct.Indent = textSettings.firstLineIndent;
-                ct.Leading = textSettings.LineSpacing;
-                ct.AddText(phrase);
-                ct.Go(false);
+                // With "compress" the font size is reduced to fit the width before measuring.
+                phrase.Font.Size = GetFontSizeForCompressedText(node, textSettings, width);
             }
+            ct.SetSimpleColumn(0, 0, width, height);
+            ct.Alignment = textSettings.Alignment + PdfPCell.ALIGN_BOTTOM;
+            ct.Indent = textSettings.firstLineIndent;
+            ct.Leading = textSettings.LineSpacing;
+            ct.AddText(phrase);
+            ct.Go(false);
             return height - ct.YLine;
         }
 

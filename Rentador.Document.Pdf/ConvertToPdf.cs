@@ -308,7 +308,7 @@ namespace Rentador.Document.Pdf
                 var tablespacingCell = new PdfPCell()
                 {
                     Colspan = table.NumberOfColumns,
-                    FixedHeight = tableBorderTopWidth == null ? 1 : (float)tableBorderTopWidth,
+                    FixedHeight = tableBorderTopWidth ?? 1,
                     BorderWidth = 0
                 };
 
@@ -337,7 +337,7 @@ namespace Rentador.Document.Pdf
             var  footerCell = new PdfPCell()
             {
                 Colspan = table.NumberOfColumns,
-                FixedHeight = tableBorderBottomWidth == null ? 1 : (float)tableBorderBottomWidth,
+                FixedHeight = tableBorderBottomWidth ?? 1,
                 BorderWidth = 0
             };
 
@@ -448,8 +448,7 @@ namespace Rentador.Document.Pdf
                 //Mind a ColumnText létrehozása, mind pedig a statikus PdfPTable.draw metódus
                 //nem vette jól figyelembe az offset-et, ezért ajánlja iTextSharp
                 //a ColumnText használatát.
-                var cb = directContent;
-                var ct = new ColumnText(cb);
+                var ct = new ColumnText(directContent);
                 ct.AddElement(table);
                 while (ColumnText.HasMoreText(go))
                 {
