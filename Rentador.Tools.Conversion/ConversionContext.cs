@@ -50,8 +50,7 @@ namespace Rentador.Tools.Conversion
 
 		public NumberUnit [] GetNumberUnits(NumberDimension dimension)
 		{
-			NumberUnit [] u;
-			u = (NumberUnit[])units[dimension];
+			NumberUnit [] u = (NumberUnit[])units[dimension];
 
 			if (u == null)
 			{

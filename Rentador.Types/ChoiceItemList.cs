@@ -55,16 +55,16 @@ namespace Rentador.Types
         #region Methods
         public string ToXmlString()
         {
-            StringBuilder SB = new StringBuilder();
-            int iParam = 1;
+            StringBuilder result = new StringBuilder();
+            int sequenceNumber = 1;
             foreach (ChoiceItem item in this)
             {
                 // Parameters are numbered from 1 in list order, and an item is flagged as the
                 // default only when its Key equals DefaultKey.
-                SB.Append(item.ToXmlString(iParam, item.Key.Equals(defaultKey)));
-                iParam++;
+                result.Append(item.ToXmlString(sequenceNumber, item.Key.Equals(defaultKey)));
+                sequenceNumber++;
             }
-            return SB.ToString();
+            return result.ToString();
         }
 
         public static ChoiceItemList DeserializeMe(XPathNodeIterator iter)
@@ -85,14 +85,13 @@ namespace Rentador.Types
         {
             // Creates the runtime type so subclasses clone as themselves; this needs a public
             // parameterless constructor.
-            ChoiceItemList res = (ChoiceItemList) Activator.CreateInstance(this.GetType());
+            ChoiceItemList clone = (ChoiceItemList) Activator.CreateInstance(this.GetType());
             foreach (ChoiceItem item in this)
             {
-                ChoiceItem x = (ChoiceItem) item.Clone();
-                res.Add(x);
+                clone.Add((ChoiceItem) item.Clone());
             }
 
-            return res;
+            return clone;
         }
         #endregion
 

@@ -29,10 +29,8 @@ namespace Rentador.Types
         /// </summary>
         static Date()
         {
-            DateTime minDateTime = DateTime.MinValue;
-            MinValue = Date.FromDateTime(minDateTime.Date);
-            DateTime maxDateTime = DateTime.MaxValue;
-            MaxValue = Date.FromDateTime(maxDateTime.Date);
+            MinValue = Date.FromDateTime(DateTime.MinValue.Date);
+            MaxValue = Date.FromDateTime(DateTime.MaxValue.Date);
         }
 
         #endregion // Cheats
@@ -147,7 +145,7 @@ namespace Rentador.Types
             // Both times are midnight, so this orders by calendar day alone.
             return date.CompareTo(other.date);
         }
-        #endregion ¤ IComparable members
+        #endregion // IComparable members
 
         #region Comparers
 

@@ -167,22 +167,22 @@ namespace Rentador.Types
             {
                 try
                 {
-                    string tmp = (string)value;
+                    string text = (string)value;
                     string currency = null;
                     decimal d;
                     // Shortens the text from the end until the remaining prefix parses as a
                     // decimal; the rest is the currency. Example: "100 USD" fails at lengths 7 to
                     // 5. "100 " parses because trailing white space is allowed, so the amount is
                     // 100 and the currency "USD". If the whole text parses, currency stays null.
-                    int j = tmp.Length;
-                    while ((j > 0) && (!decimal.TryParse(tmp.Substring(0, j), out d)))
-                        j--;
+                    int length = text.Length;
+                    while ((length > 0) && (!decimal.TryParse(text.Substring(0, length), out d)))
+                        length--;
 
-                    // When no prefix parses, j is 0 and parsing the empty string throws, which the
-                    // catch wraps. Parsing uses the current culture, not the culture argument.
-                    decimal amount = decimal.Parse(tmp.Substring(0, j));
-                    if (j != tmp.Length)
-                        currency = tmp.Substring(j);
+                    // When no prefix parses, length is 0 and parsing the empty string throws, which
+                    // the catch wraps. Parsing uses the current culture, not the culture argument.
+                    decimal amount = decimal.Parse(text.Substring(0, length));
+                    if (length != text.Length)
+                        currency = text.Substring(length);
 
                     return new Money(amount, currency);
                 }
@@ -384,9 +384,7 @@ namespace Rentador.Types
             // Month must be set before Day. While no day has been assigned, the Month setter skips
             // the day check, so Month passes even though day is still 0. Setting Day first would
             // test the day against month 0 and throw InvalidMonthException.
-            this.Month = (byte)initValue.Month; this.Day = (byte)initValue.Day;
-
-            return;
+            this.Month = initValue.Month; this.Day = initValue.Day;
         }
         #endregion
 
@@ -449,7 +447,7 @@ namespace Rentador.Types
         {
             // A null argument means the stored value is tested, so one component is checked
             // against the other as it currently stands.
-            int testedMonth = (month.HasValue ? month.GetValueOrDefault() : this.Month); int testedDay = (day.HasValue ? day.GetValueOrDefault() : this.Day);
+            int testedMonth = month ?? this.Month; int testedDay = day ?? this.Day;
 
             // The month is checked first because DateTime.DaysInMonth throws
             // ArgumentOutOfRangeException for a month outside 1 to 12.
@@ -749,9 +747,7 @@ namespace Rentador.Types
             {
                 this.OnGetValue(e);
 
-                object backupOldValue = e.PropertyValue;
-
-                this.backupOldInputValues.Add(inputPropertyName, backupOldValue);
+                this.backupOldInputValues.Add(inputPropertyName, e.PropertyValue);
             }
             e.PropertyValue = value;
 
@@ -897,7 +893,7 @@ namespace Rentador.Types
 
             byte[] parentCoords = new byte[inputPropertyNames.Count];
 
-            Recalculate(parentCoords, (byte)0);
+            Recalculate(parentCoords, 0);
             // Restores each input to its value from before the run. The keys are already present,
             // so SetInputValue only fires SetValue and adds nothing to the dictionary being
             // enumerated. Clearing must wait until after this loop.
